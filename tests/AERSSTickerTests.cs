@@ -8,7 +8,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using AERSSTickerWebpart;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 using Xunit;

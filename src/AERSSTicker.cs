@@ -600,15 +600,13 @@ namespace AERSSTickerWebpart {
                culture = param;
                break;
             case "maxitems":
-               // Unlike the TryParse options, maxitems and newflag use int.Parse, which throws
-               // when the value is empty or not numeric.
-               maxItems = int.Parse(param);
+               int.TryParse(param, out maxItems);
                break;
             case "hiddenfields":
                includeHiddenFields = param == "1";
                break;
             case "newflag":
-               newFlagDays = int.Parse(param);
+               int.TryParse(param, out newFlagDays);
                break;
             case "addnewitem":
                addNewItem = param == "1";

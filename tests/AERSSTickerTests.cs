@@ -170,8 +170,10 @@ namespace AERSSTickerWebpart.Tests {
       }
 
       [Fact]
-      public void ParsedOptionWithBadNumberThrows() {
-         Assert.Throws<FormatException>(() => Request("", new AERSSTicker { Options = "maxitems=abc" }));
+      public void ParsedOptionWithBadNumberCountsAsZero() {
+         AERSSTicker part = Request("", new AERSSTicker { Options = "maxitems=abc|newflag=" });
+         Assert.Equal(0, Field(part, "maxItems"));
+         Assert.Equal(0, Field(part, "newFlagDays"));
       }
 
       [Fact]
